@@ -25,7 +25,7 @@ namespace PGDRIVER2DLL
         {
             get
             {
-                string ModuleFile = Process.GetCurrentProcess().MainModule.FileName;// 返回当前进程的主模块
+                string ModuleFile = System.Reflection.Assembly.GetEntryAssembly().Location;// 返回当前运行程序的文件
                 string XMLFileName = string.Empty;
 
                 if (mXMLFileName == string.Empty)

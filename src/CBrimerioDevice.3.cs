@@ -95,7 +95,7 @@ namespace PGDRIVER2DLL
                 }
                 catch (Exception ex)
                 {
-                    System.Windows.MessageBox.Show(ex.Message + "\n" + ex.StackTrace);
+                    MessageBox.Show(ex.Message + "\n" + ex.StackTrace);
                     throw;
                 }
                 return rows;
@@ -114,7 +114,7 @@ namespace PGDRIVER2DLL
                 }
                 catch (Exception ex)
                 {
-                    System.Windows.MessageBox.Show(ex.Message + "\n" + ex.StackTrace);
+                    MessageBox.Show(ex.Message + "\n" + ex.StackTrace);
                     throw;
                 }
                 return row;
@@ -138,7 +138,7 @@ namespace PGDRIVER2DLL
                 }
                 catch (Exception ex)
                 {
-                    System.Windows.MessageBox.Show(ex.Message + "\n" + ex.StackTrace);
+                    MessageBox.Show(ex.Message + "\n" + ex.StackTrace);
                     throw;
                 }
                 return strValue;

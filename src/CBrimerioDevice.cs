@@ -274,7 +274,7 @@ namespace PGDRIVER2DLL
             }
             catch (Exception ex)
             {
-                System.Windows.MessageBox.Show(ex.Message + "\n" + ex.StackTrace);
+                MessageBox.Show(ex.Message + "\n" + ex.StackTrace);
                 throw;
             }
 
@@ -316,7 +316,7 @@ namespace PGDRIVER2DLL
             }
             catch (Exception ex)
             {
-                System.Windows.MessageBox.Show(ex.Message + "\n" + ex.StackTrace);
+                MessageBox.Show(ex.Message + "\n" + ex.StackTrace);
             }
             // num is never changed, so this always returns 0.
             return num;

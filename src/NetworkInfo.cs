@@ -1,5 +1,3 @@
-using CommonLib.Xml;
-using Config;
 using System;
 using System.Collections.Generic;
 using System.Data;

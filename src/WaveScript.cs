@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms.DataVisualization.Charting;
-using System.Windows;
+using System.Windows.Forms;
 
 namespace PGDRIVER2DLL
 {
