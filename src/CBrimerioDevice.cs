@@ -313,12 +313,12 @@ namespace PGDRIVER2DLL
                 {
                     dtItems.Rows[i]["Index"] = i+1;
                 }
+                num = strIPS.Count;
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message + "\n" + ex.StackTrace);
             }
-            // num is never changed, so this always returns 0.
             return num;
         }
 
