@@ -1,16 +1,65 @@
 // Example caller of PGDRIVER2DLL: it does the calling program's part and no more.
+//   Example.exe                          the device configuration dialog (pick cards, scan, edit, reboot, save)
+//   Example.exe register IP REG [VALUE]  writes VALUE to register REG of the board at IP, then reads it back
+//   Example.exe watch IP SECONDS         prints the registers the board at IP pushes for SECONDS
+// A board is opened by its IP; its system ID comes from the configuration the dialog saved.
 using System;
+using System.Linq;
+using System.Threading;
 using PGDRIVER2DLL;
 
 namespace Example
 {
+    internal class WatchDriver : PGDriver
+    {
+        public override void ProcessAutoUpdateData(int regAddr, byte[] buf)
+        {
+            uint[] values = new uint[buf.Length / 4];
+            Buffer.BlockCopy(buf, 0, values, 0, values.Length * 4);
+            Console.WriteLine("pushed from register {0}: {1}", regAddr, string.Join(" ", values));
+        }
+    }
+
     internal static class Program
     {
+        private const ushort Port = 7000;
+
         [STAThread]
         private static int Main(string[] args)
         {
-            // No arguments: the device configuration dialog (pick cards, scan, edit, reboot, save).
-            new NetworkInfo().DeviceShowDlgConfig();
+            if (args.Length == 0)
+            {
+                new NetworkInfo().DeviceShowDlgConfig();
+                return 0;
+            }
+            PGDriver drv = args[0] == "watch" ? new WatchDriver() : new PGDriver();
+            drv.EventLogMsg += (s, e) => { if (e.ErrorLevel == CTCPInterface.ERROR) Console.Error.WriteLine(e.Msg); };
+            if (!drv.open(args[1], Port))
+                return 1;
+            try
+            {
+                if (args[0] == "register")
+                {
+                    int reg = int.Parse(args[2]), value = 0;
+                    if (args.Length > 3 && !drv.WriteInt(reg, int.Parse(args[3]), true))
+                        return 1;
+                    if (!drv.ReadInt(reg, ref value))
+                        return 1;
+                    Console.WriteLine("register {0} = {1}", reg, value);
+                }
+                else
+                {
+                    drv.WriteInt((int)enumADDR.reg_n_EnPowerAutoUpload, 1, true);
+                    drv.StartAutoUpdateThread();
+                    Thread.Sleep(int.Parse(args[2]) * 1000);
+                    drv.StoptAutoUpdateThread();
+                    drv.WriteInt((int)enumADDR.reg_n_EnPowerAutoUpload, 0, true);
+                }
+            }
+            finally
+            {
+                drv.close();
+            }
             return 0;
         }
     }

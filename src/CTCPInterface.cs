@@ -1084,9 +1084,8 @@ namespace PGDRIVER2DLL
                 rst = ReadData(regAddr, ref outbuf);
                 regValue = Encoding.ASCII.GetString(outbuf);
                 int r = regValue.IndexOf('\0');
-                // The string is cut at the first zero byte. If the zero is at index 0, the full
-                // decoded string, padding included, is kept.
-                regValue = r > 0 ? regValue.Substring(0, regValue.IndexOf('\0')) : regValue;
+                // The string is cut at the first zero byte.
+                regValue = r >= 0 ? regValue.Substring(0, regValue.IndexOf('\0')) : regValue;
             }
             catch (Exception ee)
             {
