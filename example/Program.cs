@@ -2,10 +2,13 @@
 //   Example.exe                          the device configuration dialog (pick cards, scan, edit, reboot, save)
 //   Example.exe register IP REG [VALUE]  writes VALUE to register REG of the board at IP, then reads it back
 //   Example.exe watch IP SECONDS         prints the registers the board at IP pushes for SECONDS
+//   Example.exe wave LINE PERIOD         prints the steps, the loop and the chart points of a wave line
 // A board is opened by its IP; its system ID comes from the configuration the dialog saved.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms.DataVisualization.Charting;
 using PGDRIVER2DLL;
 
 namespace Example
@@ -30,6 +33,18 @@ namespace Example
             if (args.Length == 0)
             {
                 new NetworkInfo().DeviceShowDlgConfig();
+                return 0;
+            }
+            if (args[0] == "wave")
+            {
+                float period = float.Parse(args[2]);
+                int stepCnt, roundStep, loopCount;
+                List<WaveScript> steps = WaveScript.GetWaveScriptList(out stepCnt, out roundStep, out loopCount, args[1], period);
+                Console.WriteLine("{0} steps: {1}", stepCnt, string.Join(" ", steps.Select(w => w.Voltage + "V/" + w.RunTime)));
+                Console.WriteLine("loop: start {0}, end {1}, count {2}", roundStep & 0xFF, roundStep >> 8, loopCount);
+                List<DataPoint> points = new List<DataPoint>();
+                WaveScript.GetPointFromWaveList(steps, roundStep, ref points, period, loopCount);
+                Console.WriteLine("points: " + string.Join(" ", points.Select(p => "(" + p.XValue + "," + p.YValues[0] + ")")));
                 return 0;
             }
             PGDriver drv = args[0] == "watch" ? new WatchDriver() : new PGDriver();
