@@ -45,7 +45,7 @@ namespace PGDRIVER2DLL.Tests
         /// </summary>
         public static CBrimerioDevice Scan(out int found)
         {
-            CBrimerioDevice dev = new CBrimerioDevice() { MainBoardStartID = 0, MainBoardMaxID = 3, DefaultTimeout = 100 };
+            CBrimerioDevice dev = new CBrimerioDevice() { MainBoardStartID = 0, MainBoardMaxID = 3, DefaultTimeout = 250 };
             found = dev.ScanAndSaveDeviceInfo(new[] { PcIP }, Port);
             return dev;
         }
