@@ -11,7 +11,10 @@ namespace PGDRIVER2DLL.Tests
         [Fact]
         public void LoadsDefaultsIconsAndTranslatedHeadersWithoutConfigFile()
         {
-            File.Delete(new CBrimerioDevice().XMLFileName);
+            // The configuration sits next to the running program, here the test host.
+            string config = new CBrimerioDevice().XMLFileName;
+            Assert.Equal(Path.ChangeExtension(Assembly.GetEntryAssembly().Location, ".XML"), config);
+            File.Delete(config);
             using (FormDevice form = new FormDevice())
             {
                 form.Show();
