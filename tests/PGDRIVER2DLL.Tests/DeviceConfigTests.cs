@@ -100,7 +100,7 @@ namespace PGDRIVER2DLL.Tests
                 Assert.Equal("SIM", row["LB"]);
                 Assert.Equal("2026-12-01 08:00:00", row["CompileTime"]);
                 Assert.Equal("255.255.255.0", row["NetMask"]);
-                Assert.Equal(PrivateNetwork.FreeIP(board[0], 1 - int.Parse(board[0].Split('.')[3])), row["NetGate"]);
+                Assert.Equal(string.Join(".", board[0].Split('.').Take(3)) + ".1", row["NetGate"]);
                 Assert.StartsWith(board[2], row["CPUID"].ToString());
             }
             Assert.Equal(new[] { "1", "2" }, items.Rows.Cast<DataRow>().Select(r => r["Index"].ToString()));
