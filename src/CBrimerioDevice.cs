@@ -56,11 +56,12 @@ namespace PGDRIVER2DLL
             AddrMaster = (ushort)(ASendData[4] + (ASendData[5] << 8));
             AddrSlave = (ushort)(ASendData[6] + (ASendData[7] << 8));
             TargetID = ASendData[3];
+            UdpClient UDPClient = null;
             try
             {
                 // Port 0 lets the OS choose the local port. strBindIP picks which network card the
                 // datagram leaves from.
-                UdpClient UDPClient = new UdpClient(new IPEndPoint(IPAddress.Parse(strBindIP), 0));
+                UDPClient = new UdpClient(new IPEndPoint(IPAddress.Parse(strBindIP), 0));
                 UDPClient.Client.SendTimeout = UDPClient.Client.ReceiveTimeout = DefaultTimeout;
                 IPEndPoint remoteIpEndPoint = new IPEndPoint(IPAddress.Parse(strRemoteIP), RemotePort);
                 if (UDPClient.Send(ASendData, ASendLength, remoteIpEndPoint) > 0) AddLOG("TX: ", ASendData, ASendLength);
@@ -89,6 +90,10 @@ namespace PGDRIVER2DLL
                 // Timeouts land here as well and are not logged, so a false return is the only
                 // sign of them.
                 DumpNetException(ex);
+            }
+            finally
+            {
+                UDPClient?.Close();
             }
             return bOk;
         }
@@ -292,16 +297,16 @@ namespace PGDRIVER2DLL
                 List<string> strIPS = new List<string>(20);
                 foreach (var strBindIP in strBindIPS)
                 {
-                    // If MainBoardMaxID is 255 the byte wraps to 0 and the loop never ends.
-                    for (byte boardID = MainBoardStartID; boardID <= MainBoardMaxID; boardID++)
+                    // An int counter, so a MainBoardMaxID of 255 ends the loop too.
+                    for (int boardID = MainBoardStartID; boardID <= MainBoardMaxID; boardID++)
                     {
-                        string[] strlist = PutScan1ID(strBindIP, RemotePort, boardID);
+                        string[] strlist = PutScan1ID(strBindIP, RemotePort, (byte)boardID);
                         strIPS.AddRange(strlist);
                         foreach (var ip in strlist)
                         {
                             // Details are read unicast to the found IP and bound to any local
                             // address, not to strBindIP.
-                            ScanInstInfo("0.0.0.0", ip, RemotePort, boardID);
+                            ScanInstInfo("0.0.0.0", ip, RemotePort, (byte)boardID);
                         }
                     }
                 }
@@ -421,10 +426,11 @@ namespace PGDRIVER2DLL
         /// </summary>
         public void ScanInstInfo(string strBindIP, string strRemoteIP, int RemotePort, byte TargeId)
         {
+            UdpClient UDPClient = null;
             try
             {
                 IPEndPoint loalHostIpEP = new IPEndPoint(IPAddress.Parse(strBindIP), 0);
-                UdpClient UDPClient = new UdpClient(loalHostIpEP);
+                UDPClient = new UdpClient(loalHostIpEP);
                 UDPClient.Client.SendTimeout = DefaultTimeout;
                 UDPClient.Client.ReceiveTimeout = DefaultTimeout;
                 IPEndPoint remoteIpEndPoint = new IPEndPoint(IPAddress.Parse(strRemoteIP), RemotePort);
@@ -452,9 +458,9 @@ namespace PGDRIVER2DLL
 
                 Func<ushort, ushort, byte[]> ReadRegister = (ushort RegAddr, ushort RegSize) =>
                 {
-                    // If the acknowledgement fails, a 100-byte zeroed buffer is returned instead
-                    // of null, so the null checks below never skip a parse.
-                    byte[] result = new byte[100];
+                    // If the acknowledgement fails, null is returned and the null checks below
+                    // skip the parse.
+                    byte[] result = null;
                     int len = uInstrument.FmtRDataCommand(TargeId, RegAddr, RegSize, sendbytes);
                     if (UDPClient.Send(sendbytes, len, remoteIpEndPoint) > 0)
                         AddLOG("TX: ", sendbytes, len);
@@ -529,11 +535,14 @@ namespace PGDRIVER2DLL
                     SetItemValue(dtItem, filter, "CPUID", strCPUID);
                 }
                 AddLOG("");
-                UDPClient.Close();
             }
             catch (Exception ex)
             {
                 DumpNetException(ex);
+            }
+            finally
+            {
+                UDPClient?.Close();
             }
         }
 

@@ -206,6 +206,7 @@ namespace PGDRIVER2DLL
                 int size = Marshal.SizeOf(optVal);
                 error = sender.SYSGetSocketOption(socket, 6, 1, pinnedBytesOfValue, ref size);
                 error = (int)Marshal.PtrToStructure(pinnedBytesOfValue, typeof(int));
+                gch.Free();
             }
             catch (Exception)
             {
@@ -512,6 +513,8 @@ namespace PGDRIVER2DLL
         public void StoptAutoUpdateThread()
         {
             int iCnt = 0;
+            // Signalled first, so a worker that has not started yet exits as soon as it does.
+            EventShutdown.Set();
             while (!bThreadDead && iCnt++ < 10000)
             {
                 EventShutdown.Set();
@@ -722,20 +725,20 @@ namespace PGDRIVER2DLL
                     System.ComponentModel.ISynchronizeInvoke syncInvoker = del.Target as System.ComponentModel.ISynchronizeInvoke;
                     if (syncInvoker == null) // if no ISynchronizeInvoke, just invoke it!
                     {
-                        evntHndlr.DynamicInvoke(new object[] { this, e });
+                        del.DynamicInvoke(new object[] { this, e });
                     }
                     else if (syncInvoker.InvokeRequired) // do they want a marshalled call 
                     {
-                        syncInvoker.Invoke(evntHndlr, new object[] { this, e });
+                        syncInvoker.Invoke(del, new object[] { this, e });
                     }
                     else // we are on the same thread as the ISynchronizeInvoke - so just invoke it!
                     {
-                        evntHndlr.DynamicInvoke(new object[] { this, e });
+                        del.DynamicInvoke(new object[] { this, e });
                     }
                 }
                 catch (Exception ce)
                 {
-                    Debug.WriteLine(string.Format("EventFire failed delegate call " + "{0}.  Exception {1},{2}", ii, ce.ToString()), ce.StackTrace);
+                    Debug.WriteLine(string.Format("EventFire failed delegate call " + "{0}.  Exception {1},{2}", ii, ce.ToString(), ce.StackTrace));
                 }
                 ii++;
             }

@@ -429,7 +429,7 @@ namespace PGDRIVER2DLL
         #endregion
 
         #region 控件参数设置
-        void SaveParam(string FileName)
+        bool SaveParam(string FileName)
         {
             try
             {
@@ -455,10 +455,12 @@ namespace PGDRIVER2DLL
                 // Uses the ID range and timeout from the text boxes, not the values held by
                 // Device, so unsaved edits are saved even without a rescan.
                 Device.SaveConfig(Port, startID, endID, nTimeout, SelectedIP, FileName, 0);
+                return true;
             }
             catch (Exception e)
             {
                 AddLOG(e.Message + "\n" + e.StackTrace);
+                return false;
             }
         }
         private void AddLOG(string log)
@@ -471,10 +473,10 @@ namespace PGDRIVER2DLL
         private void BtnSave_Click(object sender, EventArgs e)
         {
             //保存配置文件
-            SaveParam(Device.XMLFileName);
-            // DialogResult is set even when SaveParam failed and only logged, so the caller sees
-            // OK either way.
-            this.DialogResult = DialogResult.OK;
+            // DialogResult is set to OK only when SaveParam saved; a failure is logged and the
+            // dialog stays open.
+            if (SaveParam(Device.XMLFileName))
+                this.DialogResult = DialogResult.OK;
         }
         #endregion
         #region 导出按钮

@@ -126,14 +126,15 @@ namespace PGDRIVER2DLL
         /// </summary>
         public DialogResult ShowAllCard()
         {
-            var dlg = new FormNetworkCard();
+            using (var dlg = new FormNetworkCard())
+            {
+                // The table is refilled on every call, so earlier rows and ticks are dropped.
+                dtNet.Rows.Clear();
+                FillDateTable(dtNet);
+                dlg.dtNet = dtNet;
 
-            // Rows are added on every call without clearing the table first, so calling this again
-            // appends duplicate rows.
-            FillDateTable(dtNet);
-            dlg.dtNet = dtNet;
-
-            return dlg.ShowDialog();
+                return dlg.ShowDialog();
+            }
         }
         /// <summary>
         /// 设备配置信息
@@ -168,10 +169,10 @@ namespace PGDRIVER2DLL
                     //取出所有的IP地址 string[]      
                     var addrs = row["IP地址"].ToString();
                     var ips = addrs.Split(new char[] { ',' });
-                    // Only the first IPv4 address of each ticked adapter is used. For a ticked row
-                    // with no address, Split returns a single empty string, and that empty string
-                    // is added.
-                    strIPList.Add(ips[0]);//只加入1个IP地址
+                    // Only the first IPv4 address of each ticked adapter is used. A ticked row
+                    // with no address adds nothing.
+                    if (ips[0].Length > 0)
+                        strIPList.Add(ips[0]);//只加入1个IP地址
                 }
             });
 

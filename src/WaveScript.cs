@@ -155,6 +155,7 @@ namespace PGDRIVER2DLL
 
             PreTime = f_GetPreTime(SmallRoundStart);
             SmallCirclePeriode = f_GetSmallCirclePeriodTime(SmallRoundStart, SmallRoundEnd);
+            PostTime = f_GetPostTime(SmallRoundEnd);
             int ListWaveCnt = listWave.Count();
             // A single zero-length step is stretched to the whole period and played once.
             if (ListWaveCnt == 1 && listWave[0].RunTime == 0f)
@@ -164,11 +165,13 @@ namespace PGDRIVER2DLL
             }
             else if (RoundCount == 0)
             {
-                // RoundCount 0 means as many whole loops as fit before the period.
-                RoundCount = f_GetRoundCount(Period, PreTime, SmallCirclePeriode);
+                // RoundCount 0 means as many whole loops as fit in the period beside the steps
+                // before and after the loop.
+                RoundCount = f_GetRoundCount(Period, PreTime + PostTime, SmallCirclePeriode);
                 if (SmallRoundEnd >= ListWaveCnt) throw (new Exception("SmallRoundEnd>WaveListCnt"));
-                // With the numbers above, 1000 - 150 - 600 leaves 250 hundredths.
-                int remain = Period - PreTime - SmallCirclePeriode * RoundCount;
+                // With the numbers above and no post-loop steps, 1000 - 150 - 600 leaves 250
+                // hundredths.
+                int remain = Period - PreTime - PostTime - SmallCirclePeriode * RoundCount;
                 // Walks the body once more and appends copies to the list end, after any post-loop
                 // steps. Steps that fit go in whole; the first step that does not fit goes in cut
                 // to the leftover, and then the walk stops. Example: body steps of 100 and 200
@@ -204,11 +207,10 @@ namespace PGDRIVER2DLL
             }
             else
             {
-                // The given count is kept. Any time left after the loops is added as one step at
-                // the loop-end voltage. Example: 1000 - 100 - 300*2 = 300, so a 3.00 step is
-                // appended. Nothing is added when the leftover is zero or negative.
-                PostTime = f_GetPostTime(SmallRoundEnd);
-                int remain = Period - PreTime - SmallCirclePeriode * RoundCount;
+                // The given count is kept. Any time left after the loops and the post-loop steps
+                // is added as one step at the loop-end voltage. Example: 1000 - 100 - 300*2 = 300,
+                // so a 3.00 step is appended. Nothing is added when the leftover is zero or negative.
+                int remain = Period - PreTime - PostTime - SmallCirclePeriode * RoundCount;
                 if (remain > 0)
                 {
                     float tmpTime = remain;
@@ -359,7 +361,7 @@ namespace PGDRIVER2DLL
             {
                 if (strWave.GetLength(0) < 8)
                 {
-                    string err = string.Format("{0}数据不正确", strWave);
+                    string err = string.Format("{0}数据不正确", String.Join(",", strWave));
                     throw (new Exception(err));
                 }
                 // Field 2 empty or "O" becomes 0; field 3 empty copies field 2.
@@ -486,7 +488,7 @@ namespace PGDRIVER2DLL
         /// that step's voltage, so each step draws flat. The low byte of roundStep is the loop
         /// start and the next byte is the inclusive loop end. Steps before the loop run once, the
         /// body runs LoopCnt times, and the rest run once. Every pass stops once x reaches the
-        /// period.
+        /// period; a negative RunTime ends the drawing there.
         /// </summary>
         public static void GetPointFromWaveList(List<WaveScript> wavelist, int roundStep, ref List<DataPoint> points, float period = 16665.9f, int LoopCnt = 0)
         {
@@ -527,12 +529,12 @@ namespace PGDRIVER2DLL
                 DataPoint[] pointArr = null;
                 pointArr = GetDataPoints(wavelist, 0, iStepIndexStart, ref x, 1, period, ref bBreak);
                 points.AddRange(pointArr);
-                if (x < period)
+                if (x < period && bBreak == false)
                 {
                     pointArr = GetDataPoints(wavelist, iStepIndexStart, iStepIndexRound + 1, ref x, LoopCnt, period, ref bBreak);
                     points.AddRange(pointArr);
                 }
-                if (x < period)
+                if (x < period && bBreak == false)
                 {
                     pointArr = GetDataPoints(wavelist, iStepIndexRound + 1, wavelist.Count, ref x, 1, period, ref bBreak);
 
@@ -573,8 +575,8 @@ namespace PGDRIVER2DLL
         /// <summary>
         /// Appends two points per step in [start, End), repeated CycleCnt times, and advances x
         /// through the ref. It stops at the list end, at a negative RunTime (keeping only that
-        /// step's start point), or once x reaches the period, where x is clipped. Example: steps
-        /// (5V,2) and (0V,3) with period 4 give (0,5), (2,5), (2,0), (4,0).
+        /// step's start point and setting bBreak), or once x reaches the period, where x is
+        /// clipped. Example: steps (5V,2) and (0V,3) with period 4 give (0,5), (2,5), (2,0), (4,0).
         /// </summary>
         private static DataPoint[] GetDataPoints(List<WaveScript> wavelist, int start, int End, ref double x, int CycleCnt, float period, ref bool bBreak)
         {
@@ -597,6 +599,7 @@ namespace PGDRIVER2DLL
                     pointList.Add(point);
                     if (wavelist[i].RunTime < 0)
                     {
+                        bBreak = true;
                         return pointList.ToArray();
                     }
                     x = x + wavelist[i].RunTime;

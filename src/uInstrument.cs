@@ -104,9 +104,9 @@ namespace PGDRIVER2DLL
             Byte[] bBuffer = new Byte[(int)Marshal.SizeOf(AValue)];
             FillAnyType2Byte(AValue, ref bBuffer, 0);
 
-            // The register count is always 1 while the data count stays 4; a value wider than 4
-            // bytes is cut to its first 4 bytes.
-            return FmtWDataCmd(ASystemID, ARegAddress, (UInt16)1, bBuffer, C_RegAddressSize,  ref AOutBuffer, rev);
+            // The register count follows the value's size: a value of up to 4 bytes fills one
+            // register and the rest is zero-padded; a double takes 2 registers.
+            return FmtWDataCmd(ASystemID, ARegAddress, bBuffer, (UInt16)bBuffer.Length, ref AOutBuffer, rev);
         }
 
         /// <summary>
@@ -513,11 +513,11 @@ namespace PGDRIVER2DLL
             // Encoding.Default depends on the system code page, so non-ASCII text may decode
             // differently on other machines.
             string tRet = Encoding.Default.GetString(ABuf, StartPos, ALen);
-            // Splits on NUL characters and keeps the first piece; a field that is all NUL leaves
-            // no entries and tSplit[0] throws.
+            // Splits on NUL characters and keeps the first piece; a field that is all NUL gives an
+            // empty string.
             string[] tSplit = tRet.Split(new Char[1], System.StringSplitOptions.RemoveEmptyEntries);
 
-            return tSplit[0];
+            return tSplit.Length > 0 ? tSplit[0] : string.Empty;
         }
 
         /// <summary>
@@ -683,7 +683,7 @@ namespace PGDRIVER2DLL
 
                 Array.Copy(pBuffer, nStartPos, cBuffer, 0, szData);
                 Array.Reverse(cBuffer);
-                Array.Copy(cBuffer, pBuffer, szData);
+                Array.Copy(cBuffer, obj, szData);
             }
 
             // szData stays 0 on the default little-endian path, so the result is just nStartPos
@@ -723,7 +723,7 @@ namespace PGDRIVER2DLL
                 Byte[] cBuffer = new Byte[Marshal.SizeOf(obj)];
                 Array.Copy(pBuffer, nStartPos, cBuffer, 0, szData);
                 Array.Reverse(cBuffer);
-                Marshal.Copy(pBuffer, nStartPos, pObj, szData);
+                Marshal.Copy(cBuffer, 0, pObj, szData);
             }
 
             objhandle.Free();
@@ -757,7 +757,7 @@ namespace PGDRIVER2DLL
             else
             {
                 Byte[] cBuffer = new Byte[Marshal.SizeOf(obj)];
-                Marshal.Copy(pObj, pBuffer, nStartPos, szData);
+                Marshal.Copy(pObj, cBuffer, 0, szData);
                 Array.Reverse(cBuffer);
                 Array.Copy(cBuffer, 0, pBuffer, nStartPos, szData);
             }

@@ -3,6 +3,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xunit;
 
@@ -16,7 +17,7 @@ namespace PGDRIVER2DLL.Tests
         /// <summary>
         /// Runs GetScanIPS; once its card dialog is up, act clicks in its grid, then OK is pressed.
         /// </summary>
-        private static string[] PickCards(Action<FormNetworkCard, DataGridView> act)
+        private static string[] PickCards(Action<FormNetworkCard, DataGridView> act, NetworkInfo info = null)
         {
             Timer timer = new Timer() { Interval = 50 };
             timer.Tick += (s, e) =>
@@ -30,7 +31,7 @@ namespace PGDRIVER2DLL.Tests
             timer.Start();
             try
             {
-                return new NetworkInfo().GetScanIPS();
+                return (info ?? new NetworkInfo()).GetScanIPS();
             }
             finally
             {
@@ -57,8 +58,11 @@ namespace PGDRIVER2DLL.Tests
         public void PickCardsTicksOneOrSeveralAndReturnsTheirFirstAddress()
         {
             string pc = PrivateNetwork.PcIP;
+            NetworkInfo info = new NetworkInfo();
+            int rows = 0, again = 0;
             string[] single = PickCards((dlg, grid) =>
             {
+                rows = grid.Rows.Count;
                 Assert.True(grid.Rows.Count >= 2);
                 int pcRow = RowOf(grid, pc);
                 int other = pcRow == 0 ? 1 : 0;
@@ -67,7 +71,7 @@ namespace PGDRIVER2DLL.Tests
                 ClickCell(grid, other);
                 ClickCell(grid, pcRow);
                 Assert.Equal(new[] { pcRow }, Ticks(grid).Select((t, i) => t ? i : -1).Where(i => i >= 0));
-            });
+            }, info);
             Assert.Equal(new[] { pc }, single);
 
             string[] several = PickCards((dlg, grid) =>
@@ -76,10 +80,12 @@ namespace PGDRIVER2DLL.Tests
                 for (int i = 0; i < grid.Rows.Count; i++) ClickCell(grid, i);
                 Assert.DoesNotContain(false, Ticks(grid));
             });
-            Assert.Contains(pc, several);
-            Assert.True(several.Length >= 2);
+            // The other card, pgnet, has no IPv4 address and adds nothing.
+            Assert.Equal(new[] { pc }, several);
 
-            Assert.Empty(PickCards((dlg, grid) => { }));
+            // The same NetworkInfo lists each card once again, with no tick left from its last pick.
+            Assert.Empty(PickCards((dlg, grid) => again = grid.Rows.Count, info));
+            Assert.Equal(rows, again);
         }
 
         [Fact]
@@ -109,6 +115,12 @@ namespace PGDRIVER2DLL.Tests
 
             items.Rows[1]["MAC"] = items.Rows[0]["MAC"];
             Assert.True(dev.FindDuplicateIPMAC());
+
+            // A range up to the last ID, 255, ends as well.
+            dev = new CBrimerioDevice() { MainBoardStartID = 254, MainBoardMaxID = 255, DefaultTimeout = 100 };
+            Task<int> scan = Task.Run(() => dev.ScanAndSaveDeviceInfo(new[] { PrivateNetwork.PcIP }, PrivateNetwork.Port));
+            Assert.True(scan.Wait(5000));
+            Assert.Equal(0, scan.Result);
         }
 
         [Fact]

@@ -27,6 +27,17 @@ namespace PGDRIVER2DLL.Tests
                 Assert.Equal(11, grid.Columns.Count);
                 Assert.Equal("IP地址", grid.Columns["LanIP"].HeaderText);
                 Assert.Equal("子网掩码", grid.Columns["NetMask"].HeaderText);
+
+                // Save closes with OK only when the file was written.
+                bar.Items["TxtPort"].Text = "port";
+                bar.Items["BtnSave"].PerformClick();
+                Assert.Equal(DialogResult.None, form.DialogResult);
+                Assert.False(File.Exists(config));
+                bar.Items["TxtPort"].Text = "7001";
+                bar.Items["BtnSave"].PerformClick();
+                Assert.Equal(DialogResult.OK, form.DialogResult);
+                Assert.True(File.Exists(config));
+                File.Delete(config);
                 form.Close();
             }
         }

@@ -129,6 +129,18 @@ namespace PGDRIVER2DLL.Tests
         }
 
         [Fact]
+        public void FmtWDataCommandAnyTypeWritesWholeRegistersForEveryWidth()
+        {
+            byte[] asInt = new byte[32], asShort = new byte[32], asDouble = new byte[32], bytes = new byte[32];
+            Assert.Equal(17, uInstrument.FmtWDataCommandAnyType(1, 100, 5, ref asInt));
+            Assert.Equal(17, uInstrument.FmtWDataCommandAnyType(1, 100, (short)5, ref asShort));
+            Assert.Equal(asInt, asShort);
+            Assert.Equal(21, uInstrument.FmtWDataCommandAnyType(1, 100, 2.5, ref asDouble));
+            uInstrument.FmtWDataCmd(1, 100, BitConverter.GetBytes(2.5), 8, ref bytes);
+            Assert.Equal(bytes, asDouble);
+        }
+
+        [Fact]
         public void ProcessReceiveSplitsJoinedFramesAndJoinsSplitOnes()
         {
             CTCPInterface link = new CTCPInterface();
