@@ -121,20 +121,20 @@ namespace PGDRIVER2DLL
                     {
                         case enumNetInfo.eGateWay:
                             uInstrument.GetIP_MASK_GATE_Buffer(NetInfo, ref infoBuffer);
-                            len = uInstrument.FmtWDataCmd(ID, 0xF826, infoBuffer, 4, ref sendbytes, 0);
+                            len = uInstrument.FmtWDataCmd(ID, (ushort)uInstrument.enumRegAddr.CT_Register_System_NetGate, infoBuffer, 4, ref sendbytes, 0);
                             break;
                         case enumNetInfo.eIP:
                             uInstrument.GetIP_MASK_GATE_Buffer(NetInfo, ref infoBuffer);
-                            len = uInstrument.FmtWDataCmd(ID, 0xF824, infoBuffer, 4, ref sendbytes, 0);
+                            len = uInstrument.FmtWDataCmd(ID, (ushort)uInstrument.enumRegAddr.CT_Register_System_IPADD, infoBuffer, 4, ref sendbytes, 0);
                             break;
                         case enumNetInfo.eMAC:
                             byte[] macBuffer = new byte[6];
                             uInstrument.GetMacBuffer(NetInfo, ref macBuffer);
-                            len = uInstrument.FmtWDataCmd(ID, 0xF822, macBuffer, 6, ref sendbytes, 0);
+                            len = uInstrument.FmtWDataCmd(ID, (ushort)uInstrument.enumRegAddr.CT_Register_System_MAC, macBuffer, 6, ref sendbytes, 0);
                             break;
                         case enumNetInfo.eNetMask:
                             uInstrument.GetIP_MASK_GATE_Buffer(NetInfo, ref infoBuffer);
-                            len = uInstrument.FmtWDataCmd(ID, 0xF825, infoBuffer, 4, ref sendbytes, 0);
+                            len = uInstrument.FmtWDataCmd(ID, (ushort)uInstrument.enumRegAddr.CT_Register_System_NetMask, infoBuffer, 4, ref sendbytes, 0);
                             break;
                     }
                     // Broadcast address, because the target may become unreachable once its IP
@@ -185,7 +185,7 @@ namespace PGDRIVER2DLL
             int macLength = uInstrument.GetMacBuffer(strMAC, ref macBuffer);
             string strRemoteIP = "255.255.255.255";
             byte[] sendbytes = new byte[255];
-            ushort len = uInstrument.FmtWDataCmd(TargetID, 0xF9CC, macBuffer, (ushort)macLength, ref sendbytes, 0);
+            ushort len = uInstrument.FmtWDataCmd(TargetID, (ushort)uInstrument.enumRegAddr.CT_Register_System_LowEnabled, macBuffer, (ushort)macLength, ref sendbytes, 0);
             bOk = SendAndReceiveEx(sendbytes, len, ref AReceive, ref strRemoteIP, TargetPort, strBindIP);
             if (!bOk)
             {
@@ -199,8 +199,8 @@ namespace PGDRIVER2DLL
         {
             string strRemoteIP = "255.255.255.255";
             byte[] sendbytes = new byte[255];
-            // Writes 1 to 0xF81F to request a restart.
-            ushort len = uInstrument.FmtWDataCommandAnyType(TargetID, 0xF81F, 1, ref sendbytes, 0);
+            // Writes 1 to the reboot register to request a restart.
+            ushort len = uInstrument.FmtWDataCommandAnyType(TargetID, (ushort)uInstrument.enumRegAddr.CT_Register_System_Reboot, 1, ref sendbytes, 0);
             return SendAndReceiveEx(sendbytes, len, ref AReceive, ref strRemoteIP, TargetPort, strBindIP);
         }
 
@@ -346,7 +346,7 @@ namespace PGDRIVER2DLL
                 UDPClient.Client.ReceiveTimeout = DefaultTimeout;
                 IPEndPoint remoteIpEndPoint = new IPEndPoint(IPAddress.Broadcast, RemotePort);
                 byte[] sendbytes = new byte[255];
-                int len = uInstrument.FmtRDataCommand(TargeId, 0xF822, 2, sendbytes);
+                int len = uInstrument.FmtRDataCommand(TargeId, (ushort)uInstrument.enumRegAddr.CT_Register_System_MAC, (ushort)uInstrument.enumCmmdLen.CT_Register_System_MAC_RegCount, sendbytes);
 
                 // The broadcast is sent 3 times to make up for lost datagrams. Answers already
                 // recorded are skipped by the LanIP+MAC filter.
@@ -374,7 +374,7 @@ namespace PGDRIVER2DLL
 
                             string pcIP = receiveEndPoint.Address.ToString();
                             int ResponseLength = response.Length;
-                            if (uInstrument.CheckRWACK(TargeId, 0xF822, ref response, ResponseLength, false) > 0)
+                            if (uInstrument.CheckRWACK(TargeId, (ushort)uInstrument.enumRegAddr.CT_Register_System_MAC, ref response, ResponseLength, false) > 0)
                             {
                                 DataTable dtItem = dsDeviceConfig.Tables["Items"];
                                 string strMAC = uInstrument._ParseMAC(response, ResponseLength);
@@ -477,7 +477,7 @@ namespace PGDRIVER2DLL
                 };
 
                 AddLOG("获取Version...");
-                byte[] buffer = ReadRegister(0xF800, 9);
+                byte[] buffer = ReadRegister((ushort)uInstrument.enumRegAddr.CT_Register_System_VER, (ushort)uInstrument.enumCmmdLen.CT_Register_System_VER_RegCount);
                 if (buffer != null)
                 {
                     string strVersion = uInstrument._ParseVer(buffer, buffer.Length);
@@ -507,28 +507,28 @@ namespace PGDRIVER2DLL
                     }
                 }
                 AddLOG("获取编译时间...");
-                buffer = ReadRegister(0xF9C6, 6);
+                buffer = ReadRegister((ushort)uInstrument.enumRegAddr.CT_Register_System_LowCompileTime, (ushort)uInstrument.enumCmmdLen.CT_Register_System_LowCompileTime_RegCount);
                 if (buffer != null)
                 {
                     string strCompileTime = uInstrument._ParseCompileTime(buffer, buffer.Length);
                     SetItemValue(dtItem, filter, "CompileTime", strCompileTime);
                 }
                 AddLOG("获取NetMask...");
-                buffer = ReadRegister(0xF825, 1);
+                buffer = ReadRegister((ushort)uInstrument.enumRegAddr.CT_Register_System_NetMask, 1);
                 if (buffer != null)
                 {
                     string strNetMask = uInstrument._ParseIP(buffer, buffer.Length);
                     SetItemValue(dtItem, filter, "NetMask", strNetMask);
                 }
                 AddLOG("获取NetGate...");
-                buffer = ReadRegister(0xF826, 1);
+                buffer = ReadRegister((ushort)uInstrument.enumRegAddr.CT_Register_System_NetGate, 1);
                 if (buffer != null)
                 {
                     string strNetGate = uInstrument._ParseIP(buffer, buffer.Length);
                     SetItemValue(dtItem, filter, "NetGate", strNetGate);
                 }
                 AddLOG("获取CPUID...");
-                buffer = ReadRegister(0xF809, 3);
+                buffer = ReadRegister((ushort)uInstrument.enumRegAddr.CT_Register_System_CPUID, 3);
                 if (buffer != null)
                 {
                     string strCPUID = uInstrument._ParseCPUID(buffer, buffer.Length);
@@ -561,7 +561,7 @@ namespace PGDRIVER2DLL
             if (Win32Ex != null)
             {
                 int errorCode = Win32Ex.ErrorCode;
-                if (errorCode != 10060 || With10060)
+                if (errorCode != (int)SocketError.TimedOut || With10060)
                     AddLOG(ex.Message + "\n" + ex.StackTrace);
             }
         }

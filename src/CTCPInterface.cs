@@ -354,8 +354,8 @@ namespace PGDRIVER2DLL
                     // first byte is dropped silently.
                     switch (Buf[Pos])
                     {
-                        case 0x8a:
-                        case 0x8b:
+                        case (byte)uInstrument.enumCOMMAND.CT_FuncCode_ReadRet:
+                        case (byte)uInstrument.enumCOMMAND.CT_FuncCode_WriteRet:
                             {
                                 QueueRecv.Enqueue(buf);
                                 // RcvEvent wakes the thread waiting in ReadData or WriteData. That
@@ -367,8 +367,8 @@ namespace PGDRIVER2DLL
                                 AddMsg(strMsgR, NETWORK);
                             }
                             break;
-                        case 0x1e: //自动上传内容
-                        case 0x8c: //广播上传内容
+                        case (byte)uInstrument.enumCOMMAND.CT_FuncCode_NONE_REG: //自动上传内容
+                        case (byte)uInstrument.enumCOMMAND.CT_FuncCode_AuotUpdate: //广播上传内容
                             {
                                 String strPkg = BitConverter.ToString(buf).Replace('-', ' ');
                                 String strMsgR = string.Format("RX Len:{1} :{0},IP:{2},Port:{3}  ", strPkg, buf.Length, strIP, iPort);
@@ -430,7 +430,7 @@ namespace PGDRIVER2DLL
                             // 0x1e frames go to the overridable ProcessNonRegUpdateData.
                             // Everything else that reaches this queue (0x8c) goes through the
                             // templated parsing path.
-                            if (readonboardBuf[0]==0x1e)
+                            if (readonboardBuf[0] == (byte)uInstrument.enumCOMMAND.CT_FuncCode_NONE_REG)
                             {
                                 ProcessNonRegUpdateData(readonboardBuf);
                             }

@@ -191,7 +191,7 @@ namespace PGDRIVER2DLL
             iDataPos = iPos;		//写入数据的位置
 
             //填写每个寄存器的数据
-            for (int i = 0; i < (iRegCount * 4); i++)
+            for (int i = 0; i < (iRegCount * C_RegAddressSize); i++)
             {
                 pOutBuffer[iPos++] = 0;
             }
@@ -441,7 +441,7 @@ namespace PGDRIVER2DLL
         {
             const int Index_VER = 9;
             // Nine registers of 4 bytes give a 36-byte text field starting at offset 9.
-            const int Reg_VERCount = 9 * 4;
+            const int Reg_VERCount = (int)enumCmmdLen.CT_Register_System_VER_RegCount * C_RegAddressSize;
 
             string strVer = ParseString(ABuf, Index_VER, Reg_VERCount);
             return strVer;
@@ -450,7 +450,7 @@ namespace PGDRIVER2DLL
         public static string _ParseCompileTime(Byte[] ABuf, int ALen)
         {
             const int Index_VER = 9;
-            const int Reg_VERCount = 6 * 4;
+            const int Reg_VERCount = (int)enumCmmdLen.CT_Register_System_LowCompileTime_RegCount * C_RegAddressSize;
 
             string strVer = ParseString(ABuf, Index_VER, Reg_VERCount);
             return strVer;
@@ -460,7 +460,7 @@ namespace PGDRIVER2DLL
         {
             string strMAC = string.Empty;
             const int Index_MAC = 9;
-            const int Reg_MACCount = 12;
+            const int Reg_MACCount = (int)enumCmmdLen.CT_Register_System_CPUIDLen;
 
             for (int i = Index_MAC; i < (Index_MAC + Reg_MACCount); i++)
             {
