@@ -97,8 +97,6 @@ namespace PGDRIVER2DLL
         }
         public int CommTimeOut { get; private set; } = 5000;
 
-        private const bool EnWait = false;
-
         public bool MustWaitACK = false; //C#客户端必须发一下 等到了心跳帧或者队列有一个报文取出的事件 ，
 
         public bool bDebugWithOffline = false;
@@ -121,11 +119,10 @@ namespace PGDRIVER2DLL
         private ManualResetEvent EventShutdown = new ManualResetEvent(false);
         private bool bThreadDead = true;
 
-        private ManualResetEvent EvetConnect = new ManualResetEvent(false);
+        private ManualResetEvent EventConnect = new ManualResetEvent(false);
         private object AckObject = new object();
         private AutoResetEvent RcvEvent = new AutoResetEvent(false);
         private ConcurrentQueue<byte[]> QueueRecv = new ConcurrentQueue<byte[]>();
-        private int QuickSendCnt = 0;
         private byte[] SendBuf = new byte[1024];
 
         /// <summary>
@@ -182,7 +179,7 @@ namespace PGDRIVER2DLL
         private HandleResult ProcessHandShake(TcpClient sender)
         {
             EnAutoConnect();
-            EvetConnect.Set();
+            EventConnect.Set();
             return HandleResult.Ok;
         }
 
@@ -286,20 +283,17 @@ namespace PGDRIVER2DLL
                             // The length counts the whole frame including the prefix, so it
                             // advances iPos directly. A value of 0x8000 or more reads back as
                             // negative.
-                            int PacketlenFlagS1_ = BitConverter.ToInt16(myBuffer, 1);
+                            int packetLen = BitConverter.ToInt16(myBuffer, 1);
                             // A zero or negative length cannot advance the parser. All buffered
                             // bytes are dropped and Error is returned to the socket layer.
-                            if (PacketlenFlagS1_ <= 0)
+                            if (packetLen <= 0)
                             {
-                                PacketlenFlagS1_ = 0;
                                 surplusBuffer = null;
-                                iPos = 0;
-                                iLen = 0;
-                                return  HandleResult.Error;
+                                return HandleResult.Error;
                             }
                             // The frame is incomplete. Its bytes from iPos onward are kept, and
                             // parsing resumes when more data arrives.
-                            if (iPos + PacketlenFlagS1_ > iLen)//小于应该有的字节长度，先保存起来
+                            if (iPos + packetLen > iLen)//小于应该有的字节长度，先保存起来
                             {
                                 var r = new byte[iLen - iPos];
                                 System.Buffer.BlockCopy(surplusBuffer, iPos, r, 0, iLen - iPos);
@@ -311,7 +305,7 @@ namespace PGDRIVER2DLL
                                 // Only the last frame's result is returned. Exceptions inside
                                 // ProcessRxPackage are logged there and never reach this loop.
                                 result = ProcessRxPackage(surplusBuffer, iPos);
-                                iPos += PacketlenFlagS1_;
+                                iPos += packetLen;
 
                                 // When the buffer is consumed exactly, surplusBuffer is cleared.
                                 // iLen becomes 0, so the next pass takes the "fewer than 4 bytes"
@@ -342,11 +336,11 @@ namespace PGDRIVER2DLL
             HandleResult result = HandleResult.Ok;
             try  
             {
-                int PacketlenFlagS1_ = BitConverter.ToInt16(Buf, Pos + 1);
-                if (PacketlenFlagS1_ > 0)
+                int packetLen = BitConverter.ToInt16(Buf, Pos + 1);
+                if (packetLen > 0)
                 {
-                    byte[] buf = new byte[PacketlenFlagS1_];
-                    Array.Copy(Buf, Pos, buf, 0, PacketlenFlagS1_);
+                    byte[] buf = new byte[packetLen];
+                    Array.Copy(Buf, Pos, buf, 0, packetLen);
 
                     // The first byte selects the route. 0x8a and 0x8b are replies to read and
                     // write requests and go to QueueRecv, where ReadData and WriteData wait on
@@ -404,8 +398,7 @@ namespace PGDRIVER2DLL
         {
             bThreadDead = false;
             EntCount++;
-            const int readonboardsize = 100;
-            byte[] readonboardBuf = new byte[readonboardsize];
+            byte[] readonboardBuf;
             Debug.WriteLine("IP:{0} Port:{1}  收发线程启动.",strIP,iPort);
             while (true)
             {
@@ -413,44 +406,33 @@ namespace PGDRIVER2DLL
                     break;
                 // The 1 ms wait doubles as the polling interval. A true result means shutdown was
                 // requested.
-                bool blIsEmpty = EventShutdown.WaitOne(1, false);
-                if (!blIsEmpty)
+                bool bShutdown = EventShutdown.WaitOne(1, false);
+                if (!bShutdown)
                 {
-                    bool bRst = QueueAutoUpdate.TryPeek(out readonboardBuf);
-                    if (bRst)
+                    if (QueueAutoUpdate.TryDequeue(out readonboardBuf))
                     {
-                        if (QueueAutoUpdate.TryDequeue(out readonboardBuf))
+                        if (bEnNetAutoUploadPackLog)
                         {
-                            if (bEnNetAutoUploadPackLog)
-                            {
-                                String strPkg = BitConverter.ToString(readonboardBuf).Replace('-', ' ');
-                                String strMsgR = string.Format("RX Len:{1} :{0},IP:{2},Port:{3}  ", strPkg, readonboardBuf.Length, strIP, iPort);
-                                AddMsg(strMsgR, NETWORK);
-                            }
-                            // 0x1e frames go to the overridable ProcessNonRegUpdateData.
-                            // Everything else that reaches this queue (0x8c) goes through the
-                            // templated parsing path.
-                            if (readonboardBuf[0] == (byte)uInstrument.enumCOMMAND.CT_FuncCode_NONE_REG)
-                            {
-                                ProcessNonRegUpdateData(readonboardBuf);
-                            }
-                            else
-                            {
-                                Stopwatch st = new Stopwatch();
-                                st.Start();
-                                ProcessAutoUpdateData(readonboardBuf);
-                                st.Stop();
-                                long ll = st.ElapsedMilliseconds;
-
-                            }
-                          
+                            String strPkg = BitConverter.ToString(readonboardBuf).Replace('-', ' ');
+                            String strMsgR = string.Format("RX Len:{1} :{0},IP:{2},Port:{3}  ", strPkg, readonboardBuf.Length, strIP, iPort);
+                            AddMsg(strMsgR, NETWORK);
+                        }
+                        // 0x1e frames go to the overridable ProcessNonRegUpdateData.
+                        // Everything else that reaches this queue (0x8c) goes through the
+                        // templated parsing path.
+                        if (readonboardBuf[0] == (byte)uInstrument.enumCOMMAND.CT_FuncCode_NONE_REG)
+                        {
+                            ProcessNonRegUpdateData(readonboardBuf);
+                        }
+                        else
+                        {
+                            ProcessAutoUpdateData(readonboardBuf);
                         }
                     }
                 }
                 else
                     break;
             }
-            int iReceCnt = QueueAutoUpdate.Count;
             while (QueueAutoUpdate.Count > 0) QueueAutoUpdate.TryDequeue(out readonboardBuf);
             EntCount--;
             bThreadDead = true;
@@ -474,27 +456,20 @@ namespace PGDRIVER2DLL
             if (RecvBuff == null || RecvBuff.Length < 9)
                 return;
             int iTEMPLETEID = (RecvBuff[5] << 8) + RecvBuff[4];
-            bool blResult = true;
-            if (blResult)
+            int iStat = 9;
+            int iWINSIZEIndex = 6; //读取长度
+            int rWinSize = uInstrument.ParseWord(RecvBuff, iWINSIZEIndex, true);
+            // The length is checked before copying, so a short or corrupt frame is logged and
+            // skipped instead of throwing. The cast to long keeps the multiplication from
+            // overflowing.
+            if (rWinSize < 0 || (long)rWinSize * 4 > RecvBuff.Length - iStat)
             {
-                int iStat = 9;
-                int iSystemIDIndex = 1;
-                int iSHU = 3;
-                int iWINSIZEIndex = 6; //读取长度
-                int ucSystemID = uInstrument.ParseWord(RecvBuff, iSystemIDIndex, true);
-                int rWinSize = uInstrument.ParseWord(RecvBuff, iWINSIZEIndex, true);
-                // The length is checked before copying, so a short or corrupt frame is logged and
-                // skipped instead of throwing. The cast to long keeps the multiplication from
-                // overflowing.
-                if (rWinSize < 0 || (long)rWinSize * 4 > RecvBuff.Length - iStat)
-                {
-                    AddMsg(string.Format("{0}, {1} auto upload length {2} exceeds packet length {3}", strIP, iPort, rWinSize, RecvBuff.Length), ERROR);
-                    return;
-                }
-                byte[] Buf = new byte[rWinSize * 4];
-                Array.Copy(RecvBuff, iStat, Buf, 0, rWinSize * 4);
-                ProcessAutoUpdateData(iTEMPLETEID, Buf);
+                AddMsg(string.Format("{0}, {1} auto upload length {2} exceeds packet length {3}", strIP, iPort, rWinSize, RecvBuff.Length), ERROR);
+                return;
             }
+            byte[] Buf = new byte[rWinSize * 4];
+            Array.Copy(RecvBuff, iStat, Buf, 0, rWinSize * 4);
+            ProcessAutoUpdateData(iTEMPLETEID, Buf);
         }
 
         public void StartAutoUpdateThread()
@@ -587,9 +562,7 @@ namespace PGDRIVER2DLL
         {
             if (bAutoConnect && ReconnectCnt < MaxReConnectCnt)
             {
-                if (ReConnect())
-                {
-                }
+                ReConnect();
             }
             if (ReconnectCnt > 0)
             {
@@ -609,13 +582,10 @@ namespace PGDRIVER2DLL
         /// </summary>
         private bool ReConnect()
         {
-            bool rst = false;
-
             byte[] bb = null;
             while (QueueRecv.TryDequeue(out bb)) surplusBuffer = null; //清空所有的接受队列
 
-            rst = openEX(strIP, iPort, RemoteID, 3, CommTimeOut);
-            return rst;
+            return openEX(strIP, iPort, RemoteID, 3, CommTimeOut);
         }
 
         #endregion
@@ -627,7 +597,7 @@ namespace PGDRIVER2DLL
 
         /// <summary>
         /// Connect is called with async false, but success is only reported after the handshake
-        /// callback sets EvetConnect within timeout ms. bDebugWithOffline forces a true result even
+        /// callback sets EventConnect within timeout ms. bDebugWithOffline forces a true result even
         /// with no device present. Failures are logged and returned as false, never thrown to the
         /// caller.
         /// </summary>
@@ -650,11 +620,11 @@ namespace PGDRIVER2DLL
                 if (this.Connect(strIP, iPort, false) || bDebugWithOffline)
                 {
                     #region  统一修改为等待应答连接
-                    rst = EvetConnect.WaitOne(timeout);
+                    rst = EventConnect.WaitOne(timeout);
                     rst = rst | bDebugWithOffline;
                     // The event is reset after the wait, so a handshake from this attempt cannot
                     // satisfy the next one.
-                    EvetConnect.Reset();
+                    EventConnect.Reset();
                     if (rst)
                     {
                         AddMsg(string.Format("connect -> ({0}:{1}) OK ", strIP, iPort), TRACE);
@@ -781,7 +751,6 @@ namespace PGDRIVER2DLL
                 bWaitACK = true;
             }
             int iCnt = 0;
-            const int iMaxCnt = 8;
             String strErr = string.Empty;
             try
             {
@@ -793,10 +762,7 @@ namespace PGDRIVER2DLL
                     {
                         ucReqON = 0xff;
                     }
-                    else
-                    {
-                    }
-                    int iSendLen = uInstrument.FmtWDataCmd(RemoteID, (ushort)RegAddr , Buf, (ushort)Buf.Count(), ref SendBuf, ucReqON);
+                    int iSendLen = uInstrument.FmtWDataCmd(RemoteID, (ushort)RegAddr, Buf, (ushort)Buf.Length, ref SendBuf, ucReqON);
                     // The event is reset before sending, so a signal left over from an earlier
                     // reply is not taken as this one's acknowledgement.
                     RcvEvent.Reset();
@@ -888,13 +854,11 @@ namespace PGDRIVER2DLL
 
         private void ClearQueue()
         {
-            List<byte[]> allBuffList = new List<byte[]>(10);
             int iRecCnt = 0;
             byte[] bb = null;
             while (QueueRecv.TryPeek(out bb))
             {
                 QueueRecv.TryDequeue(out bb);
-                allBuffList.Add(bb);
                 iRecCnt++;
             }
             if (iRecCnt > 0)
@@ -919,14 +883,14 @@ namespace PGDRIVER2DLL
                 lock (AckObject)
                 {
        
-                    byte[] btuteBuff = new byte[byte.MaxValue];
-                    int iSendLen = uInstrument.FmtRDataCommand(RemoteID, (ushort)RegAddr,  (ushort)Buf.Count(),btuteBuff);
+                    byte[] sendBuff = new byte[byte.MaxValue];
+                    int iSendLen = uInstrument.FmtRDataCommand(RemoteID, (ushort)RegAddr, (ushort)Buf.Length, sendBuff);
                     if (!bConnect)
                     {
                         Thread.Sleep(100);
                     }
                     RcvEvent.Reset();
-                    Rst = Send(btuteBuff, iSendLen);  //5us以下
+                    Rst = Send(sendBuff, iSendLen);  //5us以下
                     string mss = ("读" + GetRegDescript(RegAddr));
                     AddMsg(mss, NETWORK);
                     if (Rst)
@@ -1065,10 +1029,8 @@ namespace PGDRIVER2DLL
         {
             bool rst = false;
             // The buffer is always MaxLen bytes and zero-filled. Text longer than MaxLen is
-            // truncated and then has no terminating zero. The window count computed on the next
-            // line is not used afterward.
+            // truncated and then has no terminating zero.
             byte[] outbuf = new byte[MaxLen];
-            MaxLen = MaxLen % 4 == 0 ? MaxLen / 4 : MaxLen / 4 + 1; // 按窗口数Copy数据
             regValue = regValue + "\0";
             int iLen = outbuf.Length;
             iLen = iLen < regValue.Length ? iLen : regValue.Length;
@@ -1083,12 +1045,11 @@ namespace PGDRIVER2DLL
             try
             {
                 byte[] outbuf = new byte[strLen];
-                int index = 0;
                 rst = ReadData(regAddr, ref outbuf);
                 regValue = Encoding.ASCII.GetString(outbuf);
                 int r = regValue.IndexOf('\0');
                 // The string is cut at the first zero byte.
-                regValue = r >= 0 ? regValue.Substring(0, regValue.IndexOf('\0')) : regValue;
+                regValue = r >= 0 ? regValue.Substring(0, r) : regValue;
             }
             catch (Exception ee)
             {
