@@ -59,7 +59,6 @@ namespace PGDRIVER2DLL
                 dtParam = CreateDtWithColumnName("Head", ParamNames);
                 this.Tables.Add(dtParam);
                 // Item
-                DataTable dtItemTable = new DataTable();
                 string[] InstParamNames = new string[] {"Index","LanIP","MAC","SystemID","NetMask","NetGate","Version", "CompileTime", "LB", "LocalPCName", "CPUID" };
                 dtItem = CreateDtWithColumnName("Items", InstParamNames);
                 this.Tables.Add(dtItem);

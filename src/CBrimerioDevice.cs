@@ -49,12 +49,10 @@ namespace PGDRIVER2DLL
             byte[] response = null;
             byte TargetID = 0;
             ushort AddrMaster = 0;
-            ushort AddrSlave = 0;
             // Bytes 4-5 of the request hold the register address, low byte first, e.g. 0x26,0xF8
             // gives 0xF826. The reply check uses this value, so ASendData must be a formatted
             // command at least 8 bytes long.
             AddrMaster = (ushort)(ASendData[4] + (ASendData[5] << 8));
-            AddrSlave = (ushort)(ASendData[6] + (ASendData[7] << 8));
             TargetID = ASendData[3];
             UdpClient UDPClient = null;
             try
@@ -209,7 +207,6 @@ namespace PGDRIVER2DLL
         /// </summary>
         public bool Reboot(byte TargetID, int TargetPort, string strMAC, string strBindIP = "0.0.0.0")
         {
-            byte[] sendbytes = new byte[255];
             byte[] response = new byte[255];
             if (_PutLowEnabled(TargetID, TargetPort, strMAC, ref response, strBindIP))
             {
@@ -234,7 +231,7 @@ namespace PGDRIVER2DLL
 
             if (dsDeviceConfig.Tables["Head"].Rows.Count == 0)
             {
-                System.Data.DataRow dRow = dsDeviceConfig.Tables["Head"].NewRow();
+                DataRow dRow = dsDeviceConfig.Tables["Head"].NewRow();
                 dRow["TargetPort"] = 7000;
                 dRow["MainBoardStartID"] = 0;
                 dRow["MainBoardMaxID"] = 10;
@@ -340,8 +337,8 @@ namespace PGDRIVER2DLL
             List<string> strLanIpS = new List<string>(10);
             try
             {
-                IPEndPoint loalHostIpEP = new IPEndPoint(IPAddress.Parse(BindIP), 0);
-                UdpClient UDPClient = new UdpClient(loalHostIpEP);
+                IPEndPoint localHostIpEP = new IPEndPoint(IPAddress.Parse(BindIP), 0);
+                UdpClient UDPClient = new UdpClient(localHostIpEP);
                 UDPClient.Client.SendTimeout = DefaultTimeout;
                 UDPClient.Client.ReceiveTimeout = DefaultTimeout;
                 IPEndPoint remoteIpEndPoint = new IPEndPoint(IPAddress.Broadcast, RemotePort);
@@ -356,9 +353,6 @@ namespace PGDRIVER2DLL
                     if (UDPClient.Send(sendbytes, len, remoteIpEndPoint) > 0)
                         AddLOG(" TX: ",sendbytes, len);
 
-                    byte TargetID = 0xFF;
-                    string mac = "";
-                    string IP = "";
                     try
                     {
                         int lost = 0;
@@ -386,7 +380,7 @@ namespace PGDRIVER2DLL
                                     DataRow drNew = dtItem.NewRow();
                                     drNew["SystemID"] = TargeId;
                                     drNew["LanIP"] = pcIP;
-                                    drNew["MAC"] = uInstrument._ParseMAC(response, ResponseLength);
+                                    drNew["MAC"] = strMAC;
                                     drNew["LocalPCName"]  = BindIP;
                                     dtItem.Rows.Add(drNew);
 
@@ -429,8 +423,8 @@ namespace PGDRIVER2DLL
             UdpClient UDPClient = null;
             try
             {
-                IPEndPoint loalHostIpEP = new IPEndPoint(IPAddress.Parse(strBindIP), 0);
-                UDPClient = new UdpClient(loalHostIpEP);
+                IPEndPoint localHostIpEP = new IPEndPoint(IPAddress.Parse(strBindIP), 0);
+                UDPClient = new UdpClient(localHostIpEP);
                 UDPClient.Client.SendTimeout = DefaultTimeout;
                 UDPClient.Client.ReceiveTimeout = DefaultTimeout;
                 IPEndPoint remoteIpEndPoint = new IPEndPoint(IPAddress.Parse(strRemoteIP), RemotePort);
@@ -574,13 +568,13 @@ namespace PGDRIVER2DLL
         {
             bool bFound = false;
             DataTable dtItem = dsDeviceConfig.Tables["Items"];
-            Action<string> CheckNull = (string FielName) =>
+            Action<string> CheckNull = (string FieldName) =>
             {
-                string filter = FielName + " is NULL";
+                string filter = FieldName + " is NULL";
                 DataRow[] dnames = dtItem.Select(filter);
                 if (dnames.Count() > 0)
                 {
-                    string strLog = dnames[0]["LanIP"].ToString() + "  " + FielName + "    为空!\n请确保网络中无IP重复，且设备与电脑的IP处于同一个网段！";
+                    string strLog = dnames[0]["LanIP"].ToString() + "  " + FieldName + "    为空!\n请确保网络中无IP重复，且设备与电脑的IP处于同一个网段！";
                     AddLOG(strLog);
                     bFound = true;
                 }
@@ -599,20 +593,20 @@ namespace PGDRIVER2DLL
             try
             {
                 DataTable dtItem = dsDeviceConfig.Tables["Items"];
-                Action<string> CheckDuplicate = (string FielName) =>
+                Action<string> CheckDuplicate = (string FieldName) =>
                 {
                     List<string> checkedValues = new List<string>(20);
                     foreach (DataRow row in dtItem.Rows)
                     {
-                        string strValue = row[FielName].ToString();
+                        string strValue = row[FieldName].ToString();
                         if (!checkedValues.Contains(strValue))
                         {
                             checkedValues.Add(strValue);
-                            string filter = string.Format(FielName + "='{0}'", strValue);
+                            string filter = string.Format(FieldName + "='{0}'", strValue);
                             DataRow[] dnames = dtItem.Select(filter);
                             if (dnames.Count() > 1)
                             {
-                                string strLog = FielName + "  " + strValue + "  重复!\n";
+                                string strLog = FieldName + "  " + strValue + "  重复!\n";
                                 AddLOG(strLog);
                                 bFound = true;
                             }
