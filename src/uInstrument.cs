@@ -101,7 +101,7 @@ namespace PGDRIVER2DLL
         {
             // Marshal.SizeOf fixes the payload size from the boxed value, e.g. 4 bytes for float
             // or int, 8 for double; non-blittable types fail when pinned.
-            Byte[] bBuffer = new Byte[(int)Marshal.SizeOf(AValue)];
+            Byte[] bBuffer = new Byte[Marshal.SizeOf(AValue)];
             FillAnyType2Byte(AValue, ref bBuffer, 0);
 
             // The register count follows the value's size: a value of up to 4 bytes fills one
@@ -182,11 +182,11 @@ namespace PGDRIVER2DLL
             pOutBuffer[iPos++] = 0;
             pOutBuffer[iPos++] = 0;
 
-            pOutBuffer[iPos++] = (Byte)iSystemID;		//CT_SubSysFunc_Est_AD49685_3
+            pOutBuffer[iPos++] = iSystemID;		//CT_SubSysFunc_Est_AD49685_3
 
             iPos = FillWord(iRegAddress, ref pOutBuffer, iPos);
             iPos = FillWord(iRegCount, ref pOutBuffer, iPos);
-            pOutBuffer[iPos++] = (Byte)bRev;
+            pOutBuffer[iPos++] = bRev;
 
             iDataPos = iPos;		//写入数据的位置
 
@@ -289,16 +289,16 @@ namespace PGDRIVER2DLL
             ErrorInfo = string.Empty;
             bool bRetRes = true;
 
-            const int CT_WIdx_Check_SubSysAddr = 1;
+            const int CT_WIdx_Check_Len = 1;
             const int CT_WIdx_Check_RegAddr = 8;
             const int CT_WIdx_Check_RegVal = 11;
             const int CT_WIdx_Check_RegValMax = 8;
 
             // Bytes 1..2 are the reply length; anything over 12 bytes is taken as a rejected write
             // that carries limit values.
-            int iRegAddr = ParseWord(ABuffer, CT_WIdx_Check_SubSysAddr);
+            int iReplyLen = ParseWord(ABuffer, CT_WIdx_Check_Len);
 
-            if (iRegAddr > 12)
+            if (iReplyLen > 12)
             {
 
                 bRetRes = false;
@@ -350,7 +350,7 @@ namespace PGDRIVER2DLL
                 iRetRes = -2;
                 return iRetRes;
             }
-            if (ABuffer[nSubSys_Idx] != (short)ASysID)
+            if (ABuffer[nSubSys_Idx] != ASysID)
             {
                 iRetRes = -3;
                 return iRetRes;
@@ -412,7 +412,7 @@ namespace PGDRIVER2DLL
             // ProcessMac formats them.
             for (int i = Index_MAC; i < (Index_MAC + Reg_MACCount); i++)
             {
-                strMAC += ABuf[i].ToString("X2").ToUpper();
+                strMAC += ABuf[i].ToString("X2");
             }
 
             strMAC = NetworkInfo.ProcessMac(strMAC);
@@ -424,11 +424,11 @@ namespace PGDRIVER2DLL
         //
         public static bool _ParseByte(ref byte [] obj, Byte[] ABuf)
         {
-            const int Index_MAC = 9;
+            const int Index_Data = 9;
 
             // Copies obj.Length bytes from offset 9; obj fixes the length and must be allocated by
             // the caller.
-            return FillByte2Byte(ref obj, ABuf, Index_MAC) > 0;
+            return FillByte2Byte(ref obj, ABuf, Index_Data) > 0;
         }
 
         /// <summary>
@@ -449,28 +449,28 @@ namespace PGDRIVER2DLL
 
         public static string _ParseCompileTime(Byte[] ABuf, int ALen)
         {
-            const int Index_VER = 9;
-            const int Reg_VERCount = (int)enumCmmdLen.CT_Register_System_LowCompileTime_RegCount * C_RegAddressSize;
+            const int Index_CompileTime = 9;
+            const int Reg_CompileTimeCount = (int)enumCmmdLen.CT_Register_System_LowCompileTime_RegCount * C_RegAddressSize;
 
-            string strVer = ParseString(ABuf, Index_VER, Reg_VERCount);
-            return strVer;
+            string strCompileTime = ParseString(ABuf, Index_CompileTime, Reg_CompileTimeCount);
+            return strCompileTime;
         }
 
         public static string _ParseCPUID(Byte[] ABuf, int ALen)
         {
-            string strMAC = string.Empty;
-            const int Index_MAC = 9;
-            const int Reg_MACCount = (int)enumCmmdLen.CT_Register_System_CPUIDLen;
+            string strCPUID = string.Empty;
+            const int Index_CPUID = 9;
+            const int Reg_CPUIDLen = (int)enumCmmdLen.CT_Register_System_CPUIDLen;
 
-            for (int i = Index_MAC; i < (Index_MAC + Reg_MACCount); i++)
+            for (int i = Index_CPUID; i < (Index_CPUID + Reg_CPUIDLen); i++)
             {
-                strMAC += ABuf[i].ToString("X2").ToUpper() + "-";
+                strCPUID += ABuf[i].ToString("X2") + "-";
             }
 
             // Drops the trailing '-', e.g. 12 bytes give "0A-1B-...", 35 characters.
-            strMAC = strMAC.Remove(strMAC.Length - 1);
+            strCPUID = strCPUID.Remove(strCPUID.Length - 1);
 
-            return strMAC;
+            return strCPUID;
         }
 
         /// <summary>
@@ -481,7 +481,7 @@ namespace PGDRIVER2DLL
         public static string _ParseLB(string  AValue)
         {
             string[] sSplit = AValue.Split('_');
-            string strValue = string.Empty; ;
+            string strValue = string.Empty;
 
             // Needs at least three '_'-separated parts; "a_b_c" returns "b", while "a_b" returns
             // empty.
@@ -551,9 +551,9 @@ namespace PGDRIVER2DLL
         {
             string strIP = string.Empty;
             const int Index_IP = 9;
-            const int Reg_CPUIDCount = 4;
+            const int Reg_IPCount = 4;
 
-            for (int i = 0; i < Reg_CPUIDCount; i++)
+            for (int i = 0; i < Reg_IPCount; i++)
             {
                 strIP += ABuf[Index_IP + i].ToString() + ".";
             }
@@ -567,49 +567,38 @@ namespace PGDRIVER2DLL
         {
             string[] arrMacAddr = AMAC.Split('-');
             int iMac_Arr_Count = arrMacAddr.Length;
-            try
+            // Needs at least 6 hex parts; fewer throw IndexOutOfRangeException, and extra
+            // parts are ignored.
+            for (int i = 0; i < 6; i++)
             {
-                // Needs at least 6 hex parts; fewer throw IndexOutOfRangeException, and extra
-                // parts are ignored.
-                for (int i = 0; i < 6; i++)
-                {
-                    ABuffer[i] = Convert.ToByte(arrMacAddr[i], 16);
-                }
+                ABuffer[i] = Convert.ToByte(arrMacAddr[i], 16);
             }
-            catch (Exception) { throw; }
             return (iMac_Arr_Count > 6) ? 6 : iMac_Arr_Count;
         }
 
         public static int GetIP_MASK_GATE_Buffer(string AIP, ref Byte[] ABuffer)
         {
-            string[] arrMacAddr = null;
-            int iMac_Arr_Count = 0;
+            string[] arrIPAddr = null;
+            int iIP_Arr_Count = 0;
 
-            try
+            if (string.IsNullOrEmpty(AIP))
             {
-                if (string.IsNullOrEmpty(AIP))
-                {
-                    iMac_Arr_Count = 0;
-                    return 0;
-                }
-                else
-                {
-                    arrMacAddr = AIP.Split('.');
-                    iMac_Arr_Count = arrMacAddr.Length;
+                return 0;
+            }
+            else
+            {
+                arrIPAddr = AIP.Split('.');
+                iIP_Arr_Count = arrIPAddr.Length;
 
-                    // Fills at most 4 octets; a part above 255 makes Convert.ToByte throw
-                    // OverflowException.
-                    for (int i = 0; i < 4 && i < iMac_Arr_Count; i++)
-                    {
-                        ABuffer[i] = Convert.ToByte(arrMacAddr[i]);
-                    }
+                // Fills at most 4 octets; a part above 255 makes Convert.ToByte throw
+                // OverflowException.
+                for (int i = 0; i < 4 && i < iIP_Arr_Count; i++)
+                {
+                    ABuffer[i] = Convert.ToByte(arrIPAddr[i]);
                 }
             }
-            catch (Exception) { throw; }
 
-
-
-            return (iMac_Arr_Count > 4) ? 4 : iMac_Arr_Count;
+            return (iIP_Arr_Count > 4) ? 4 : iIP_Arr_Count;
         }
 
         /// <summary>
@@ -632,13 +621,10 @@ namespace PGDRIVER2DLL
 
         private static ushort FillWord(UInt16 AValue, ref Byte[] pBuffer, UInt16 nStartPos, bool ALitter = true)
         {
-            UInt16 iPos = 0;
-
-            iPos = nStartPos;
+            UInt16 iPos = nStartPos;
 
             if (ALitter)
             {
-
                 pBuffer[iPos++] = ((Byte)(AValue & 0xff));
                 // Writes two bytes at nStartPos and returns the position after them, so calls can
                 // be chained.
