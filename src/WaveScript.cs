@@ -109,7 +109,7 @@ namespace PGDRIVER2DLL
             Func<int, int> f_GetPreTime = (_SmallRoundStart) =>
             {
                 int _PreTime = 0;
-                for (int i = 0; i < SmallRoundStart; i++)
+                for (int i = 0; i < _SmallRoundStart; i++)
                 {
                     float _t = volStp[i].RunTime * MinTimeScale;
                     int itime = Convert.ToInt32(Math.Round(_t));
@@ -121,15 +121,15 @@ namespace PGDRIVER2DLL
             };
             Func<int, int> f_GetPostTime = (_SmallRoundEnd) =>
             {
-                int _PreTime = 0;
+                int _PostTime = 0;
                 for (int i = volStp.Count, j = _SmallRoundEnd + 1; j < i; j++)
                 {
                     float _t = volStp[j].RunTime * MinTimeScale;
                     int itime = Convert.ToInt32(Math.Round(_t));
                     System.Diagnostics.Debug.WriteLine("tRunTime={0:3F},iRunTime={1}", _t, itime);
-                    _PreTime += itime;
+                    _PostTime += itime;
                 }
-                return _PreTime;
+                return _PostTime;
             };
             Func<int, int, int> f_GetSmallCirclePeriodTime = (_SmallRoundStart, _SmallRoundEnd) =>
             {
@@ -148,9 +148,7 @@ namespace PGDRIVER2DLL
             // loops. A body summing to 0 throws DivideByZeroException.
             Func<int, int, int, int> f_GetRoundCount = (_Period, _preTime, _smallPeriod) =>
             {
-                int _RoundCount = 0;
-                _RoundCount = (_Period - _preTime) / _smallPeriod;
-                return _RoundCount;
+                return (_Period - _preTime) / _smallPeriod;
             };
 
             PreTime = f_GetPreTime(SmallRoundStart);
@@ -182,15 +180,14 @@ namespace PGDRIVER2DLL
                     int itime = Convert.ToInt32(Math.Round(_t));
                     System.Diagnostics.Debug.WriteLine("tRunTime={0:3F},iRunTime={1}", _t, itime);
 
-                    int preTime = itime;
-                    if (remain >= preTime)
+                    if (remain >= itime)
                     {
-                        remain -= preTime;
+                        remain -= itime;
                         listWave.Add(new WaveScript(listWave[i].Voltage,
                                              listWave[i].RunTime,
                                              WaveScript.VoltageType.VolNormal));
                     }
-                    else if (remain < preTime && remain > 0)
+                    else if (remain < itime && remain > 0)
                     {
                         // Converts back from hundredths to the period's time unit.
                         float newTime = remain;
@@ -278,12 +275,12 @@ namespace PGDRIVER2DLL
             {
                 for (int i = 0; i < StepCnt; i++)
                 {
-                    WaveScript waveItme = new WaveScript();
+                    WaveScript waveItem = new WaveScript();
                     int iCol0 = i * 2 + StartCol + 0;
                     int iCol1 = i * 2 + StartCol + 1;
-                    waveItme.Voltage = Convert.ToSingle(strWave[iCol0]);
-                    waveItme.RunTime = Convert.ToSingle(strWave[iCol1]);
-                    retWave.Add(waveItme);
+                    waveItem.Voltage = Convert.ToSingle(strWave[iCol0]);
+                    waveItem.RunTime = Convert.ToSingle(strWave[iCol1]);
+                    retWave.Add(waveItem);
                 }
             }
             else
@@ -391,8 +388,8 @@ namespace PGDRIVER2DLL
                 }
                 for (int i = 0; i < StepCnt; i++)
                 {
-                    WaveScript waveItme = new WaveScript();
-                    retWaveList.Add(waveItme);
+                    WaveScript waveItem = new WaveScript();
+                    retWaveList.Add(waveItem);
                 }
                 float fHiVol = float.Parse(strWave[3]);
                 float fUpDownVol, fNegOverVol;
@@ -594,7 +591,7 @@ namespace PGDRIVER2DLL
                     if (i == wavelist.Count())
                         break;
                     vol = wavelist[i].Voltage;
-                    point = new DataPoint(x, (double)vol);
+                    point = new DataPoint(x, vol);
                     System.Diagnostics.Debug.WriteLine("坐标点," + point.XValue.ToString("F5") + "," + point.YValues[0].ToString("F5"));
                     pointList.Add(point);
                     if (wavelist[i].RunTime < 0)
@@ -607,7 +604,7 @@ namespace PGDRIVER2DLL
                     {
                         x = period;
                     }
-                    point = new DataPoint(x, (double)vol);
+                    point = new DataPoint(x, vol);
                     System.Diagnostics.Debug.WriteLine("坐标点," + point.XValue.ToString("F5") + "," + point.YValues[0].ToString("F5"));
                     pointList.Add(point);
                     if (x >= period)
