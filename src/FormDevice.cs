@@ -12,7 +12,6 @@ using System.Xml.Linq;
 using CommonLib.Translate;
 
 using SystemID = System.Byte;
-using Port = System.UInt16;
 
 namespace PGDRIVER2DLL
 {
@@ -48,10 +47,10 @@ namespace PGDRIVER2DLL
         private System.Windows.Forms.TabPage tabPageLog;
         private System.Windows.Forms.RichTextBox richTextBoxLog;
         private System.Windows.Forms.ContextMenuStrip MenuCtrl;
-        private System.Windows.Forms.ToolStripMenuItem MenuItemMidifyIP;
-        private System.Windows.Forms.ToolStripMenuItem MenuItemMidifyMAC;
-        private System.Windows.Forms.ToolStripMenuItem MenuItemMidifyGate;
-        private System.Windows.Forms.ToolStripMenuItem MenuItemMidifyMask;
+        private System.Windows.Forms.ToolStripMenuItem MenuItemModifyIP;
+        private System.Windows.Forms.ToolStripMenuItem MenuItemModifyMAC;
+        private System.Windows.Forms.ToolStripMenuItem MenuItemModifyGate;
+        private System.Windows.Forms.ToolStripMenuItem MenuItemModifyMask;
         private System.Windows.Forms.ToolStripSeparator toolStripMenuItem1;
         private System.Windows.Forms.ToolStripMenuItem MenuItemReboot;
         private System.ComponentModel.IContainer components = null;
@@ -91,10 +90,10 @@ namespace PGDRIVER2DLL
             this.TxtTimeout = new System.Windows.Forms.ToolStripTextBox();
             this.dViewItem = new System.Windows.Forms.DataGridView();
             this.MenuCtrl = new System.Windows.Forms.ContextMenuStrip(this.components);
-            this.MenuItemMidifyIP = new System.Windows.Forms.ToolStripMenuItem();
-            this.MenuItemMidifyMAC = new System.Windows.Forms.ToolStripMenuItem();
-            this.MenuItemMidifyGate = new System.Windows.Forms.ToolStripMenuItem();
-            this.MenuItemMidifyMask = new System.Windows.Forms.ToolStripMenuItem();
+            this.MenuItemModifyIP = new System.Windows.Forms.ToolStripMenuItem();
+            this.MenuItemModifyMAC = new System.Windows.Forms.ToolStripMenuItem();
+            this.MenuItemModifyGate = new System.Windows.Forms.ToolStripMenuItem();
+            this.MenuItemModifyMask = new System.Windows.Forms.ToolStripMenuItem();
             this.toolStripMenuItem1 = new System.Windows.Forms.ToolStripSeparator();
             this.MenuItemReboot = new System.Windows.Forms.ToolStripMenuItem();
             this.tabCtrl = new System.Windows.Forms.TabControl();
@@ -255,42 +254,42 @@ namespace PGDRIVER2DLL
             // MenuCtrl
             // 
             this.MenuCtrl.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
-            this.MenuItemMidifyIP,
-            this.MenuItemMidifyMAC,
-            this.MenuItemMidifyGate,
-            this.MenuItemMidifyMask,
+            this.MenuItemModifyIP,
+            this.MenuItemModifyMAC,
+            this.MenuItemModifyGate,
+            this.MenuItemModifyMask,
             this.toolStripMenuItem1,
             this.MenuItemReboot});
             this.MenuCtrl.Name = "MenuCtrl";
             this.MenuCtrl.Size = new System.Drawing.Size(149, 120);
             // 
-            // MenuItemMidifyIP
+            // MenuItemModifyIP
             // 
-            this.MenuItemMidifyIP.Name = "MenuItemMidifyIP";
-            this.MenuItemMidifyIP.Size = new System.Drawing.Size(148, 22);
-            this.MenuItemMidifyIP.Text = "修改IP";
-            this.MenuItemMidifyIP.Click += new System.EventHandler(this.MenuItemMidify_Click);
+            this.MenuItemModifyIP.Name = "MenuItemModifyIP";
+            this.MenuItemModifyIP.Size = new System.Drawing.Size(148, 22);
+            this.MenuItemModifyIP.Text = "修改IP";
+            this.MenuItemModifyIP.Click += new System.EventHandler(this.MenuItemModify_Click);
             // 
-            // MenuItemMidifyMAC
+            // MenuItemModifyMAC
             // 
-            this.MenuItemMidifyMAC.Name = "MenuItemMidifyMAC";
-            this.MenuItemMidifyMAC.Size = new System.Drawing.Size(148, 22);
-            this.MenuItemMidifyMAC.Text = "修改MAC";
-            this.MenuItemMidifyMAC.Click += new System.EventHandler(this.MenuItemMidify_Click);
+            this.MenuItemModifyMAC.Name = "MenuItemModifyMAC";
+            this.MenuItemModifyMAC.Size = new System.Drawing.Size(148, 22);
+            this.MenuItemModifyMAC.Text = "修改MAC";
+            this.MenuItemModifyMAC.Click += new System.EventHandler(this.MenuItemModify_Click);
             // 
-            // MenuItemMidifyGate
+            // MenuItemModifyGate
             // 
-            this.MenuItemMidifyGate.Name = "MenuItemMidifyGate";
-            this.MenuItemMidifyGate.Size = new System.Drawing.Size(148, 22);
-            this.MenuItemMidifyGate.Text = "修改网关";
-            this.MenuItemMidifyGate.Click += new System.EventHandler(this.MenuItemMidify_Click);
+            this.MenuItemModifyGate.Name = "MenuItemModifyGate";
+            this.MenuItemModifyGate.Size = new System.Drawing.Size(148, 22);
+            this.MenuItemModifyGate.Text = "修改网关";
+            this.MenuItemModifyGate.Click += new System.EventHandler(this.MenuItemModify_Click);
             // 
-            // MenuItemMidifyMask
+            // MenuItemModifyMask
             // 
-            this.MenuItemMidifyMask.Name = "MenuItemMidifyMask";
-            this.MenuItemMidifyMask.Size = new System.Drawing.Size(148, 22);
-            this.MenuItemMidifyMask.Text = "修改子网掩码";
-            this.MenuItemMidifyMask.Click += new System.EventHandler(this.MenuItemMidify_Click);
+            this.MenuItemModifyMask.Name = "MenuItemModifyMask";
+            this.MenuItemModifyMask.Size = new System.Drawing.Size(148, 22);
+            this.MenuItemModifyMask.Text = "修改子网掩码";
+            this.MenuItemModifyMask.Click += new System.EventHandler(this.MenuItemModify_Click);
             // 
             // toolStripMenuItem1
             // 
@@ -380,8 +379,6 @@ namespace PGDRIVER2DLL
         #region 窗体加载
         private void FormDevice_Load(object sender, EventArgs e)
         {
-            DateTime timeDate = File.GetLastWriteTime(GetType().Assembly.Location);
-            string datezt = timeDate.ToLongDateString();
             this.InitVer();
             // The config must be loaded before UpdateText and the grid binding, since both read
             // dsDeviceConfig.
@@ -549,7 +546,7 @@ namespace PGDRIVER2DLL
         #endregion
        
         #region 菜单修改事件
-        private void MenuItemMidify_Click(object sender, EventArgs e)
+        private void MenuItemModify_Click(object sender, EventArgs e)
         {
             ToolStripMenuItem item = sender as ToolStripMenuItem;
             string strMenu = item.Text;
@@ -567,7 +564,6 @@ namespace PGDRIVER2DLL
                 string IP = Device.dsDeviceConfig.GetParam(inst, CBrimerioDevice.DataSetDevcie.InstParam.LanIP);
                 string Mask = Device.dsDeviceConfig.GetParam(inst, CBrimerioDevice.DataSetDevcie.InstParam.NetMask);
                 string Name = Device.dsDeviceConfig.GetParam(inst, CBrimerioDevice.DataSetDevcie.InstParam.LocalPCName);
-                string flag = Device.dsDeviceConfig.GetParam(inst, CBrimerioDevice.DataSetDevcie.InstParam.SystemID);
                 string GateWay = Device.dsDeviceConfig.GetParam(inst, CBrimerioDevice.DataSetDevcie.InstParam.NetGate);
 
                 string MACRAW; 

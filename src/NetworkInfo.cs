@@ -20,8 +20,7 @@ namespace PGDRIVER2DLL
 
         public NetworkInterface[] GetAllCardInfo()
         {
-            var nCards = System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces();
-            return nCards;
+            return NetworkInterface.GetAllNetworkInterfaces();
         }
 
         /// <summary>
@@ -63,10 +62,10 @@ namespace PGDRIVER2DLL
         /// 填充数据
         /// </summary>
         /// <param name="dt"></param>
-        private void FillDateTable(dtNetwork dt)
+        private void FillDataTable(dtNetwork dt)
         {
             //对获取到的IPV4 地址进行处理
-            var RueryIpvAddr = new Func<UnicastIPAddressInformationCollection, string[]>(ipInfo =>
+            var QueryIpv4Addr = new Func<UnicastIPAddressInformationCollection, string[]>(ipInfo =>
             {
                 //用来缓存IP地址的
                 var ipArry = new List<String>(10);
@@ -99,7 +98,7 @@ namespace PGDRIVER2DLL
                 newRow["网卡适配器描述"] = it.Description;
 
                 //获取Ip
-                var strIp = RueryIpvAddr(it.GetIPProperties().UnicastAddresses);
+                var strIp = QueryIpv4Addr(it.GetIPProperties().UnicastAddresses);
                 var _IpStr = string.Empty;
                 foreach (var ip in strIp)
                 {
@@ -130,7 +129,7 @@ namespace PGDRIVER2DLL
             {
                 // The table is refilled on every call, so earlier rows and ticks are dropped.
                 dtNet.Rows.Clear();
-                FillDateTable(dtNet);
+                FillDataTable(dtNet);
                 dlg.dtNet = dtNet;
 
                 return dlg.ShowDialog();
@@ -158,7 +157,7 @@ namespace PGDRIVER2DLL
             var strIPList = new List<string>();//要扫描的所有IPs
 
             //列出扫描的IP
-            var ListingMuitScanIPs = new Action(() =>
+            var ListMultiScanIPs = new Action(() =>
             {
                 foreach (DataRow row in dtNet.Rows)
                 {
@@ -180,7 +179,7 @@ namespace PGDRIVER2DLL
             // is returned.
             if (ShowAllCard() == DialogResult.OK)
             {
-                ListingMuitScanIPs();
+                ListMultiScanIPs();
             }
 
             return strIPList.ToArray();
