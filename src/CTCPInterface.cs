@@ -455,7 +455,7 @@ namespace PGDRIVER2DLL
             // The 9-byte minimum covers the header fields read at fixed offsets below.
             if (RecvBuff == null || RecvBuff.Length < 9)
                 return;
-            int iTEMPLETEID = (RecvBuff[5] << 8) + RecvBuff[4];
+            int iTemplateID = (RecvBuff[5] << 8) + RecvBuff[4];
             int iStat = 9;
             int iWINSIZEIndex = 6; //读取长度
             int rWinSize = uInstrument.ParseWord(RecvBuff, iWINSIZEIndex, true);
@@ -469,7 +469,7 @@ namespace PGDRIVER2DLL
             }
             byte[] Buf = new byte[rWinSize * 4];
             Array.Copy(RecvBuff, iStat, Buf, 0, rWinSize * 4);
-            ProcessAutoUpdateData(iTEMPLETEID, Buf);
+            ProcessAutoUpdateData(iTemplateID, Buf);
         }
 
         public void StartAutoUpdateThread()

@@ -85,26 +85,26 @@ namespace PGDRIVER2DLL
                 PostPeriod += tmpTime;
             }
 
-            double CaleTotalBigPeriod = PrePeriod + PostPeriod + LoopPeriod;
+            double CalcTotalBigPeriod = PrePeriod + PostPeriod + LoopPeriod;
             double deps = 0.002;
             // A total of exactly 0 also counts as valid.
-            if ((Math.Abs(CaleTotalBigPeriod - dbPeriod) < deps) || CaleTotalBigPeriod == 0.0) bValidate = true;
+            if ((Math.Abs(CalcTotalBigPeriod - dbPeriod) < deps) || CalcTotalBigPeriod == 0.0) bValidate = true;
             return bValidate;
         }
 
         /// <summary>
-        /// Works in integer hundredths (MinTimeScale 100) so sums are exact. For example, DefPriod
+        /// Works in integer hundredths (MinTimeScale 100) so sums are exact. For example, DefPeriod
         /// 16665.9 gives Period 1666590. It has three cases: a lone zero-length step, RoundCount 0
         /// (fill the period), and an explicit RoundCount (pad any leftover).
         /// </summary>
-        private static void AdjLoopCntAndListWave(int SmallRoundStart, int SmallRoundEnd, ref int RoundCount, ref  List<WaveScript> listWave, float DefPriod)
+        private static void AdjLoopCntAndListWave(int SmallRoundStart, int SmallRoundEnd, ref int RoundCount, ref  List<WaveScript> listWave, float DefPeriod)
         {
             // Same list object as listWave, not a copy.
             List<WaveScript> volStp = listWave;
             int MinTimeScale = 100;
             int PreTime, PostTime;
-            int SmallCirclePeriode;
-            int Period = Convert.ToInt32(DefPriod * MinTimeScale);
+            int SmallCirclePeriod;
+            int Period = Convert.ToInt32(DefPeriod * MinTimeScale);
             PreTime = 0; PostTime = 0;
             Func<int, int> f_GetPreTime = (_SmallRoundStart) =>
             {
@@ -133,16 +133,16 @@ namespace PGDRIVER2DLL
             };
             Func<int, int, int> f_GetSmallCirclePeriodTime = (_SmallRoundStart, _SmallRoundEnd) =>
             {
-                int _SmallCirclePeriode = 0;
+                int _SmallCirclePeriod = 0;
                 for (int i = _SmallRoundStart; i <= _SmallRoundEnd; i++)
                 {
                     float _t = volStp[i].RunTime * MinTimeScale;
                     int itime = Convert.ToInt32(Math.Round(_t));
                     System.Diagnostics.Debug.WriteLine("tRunTime={0:3F},iRunTime={1}", _t, itime);
-                    _SmallCirclePeriode += itime;
+                    _SmallCirclePeriod += itime;
                 }
 
-                return _SmallCirclePeriode;
+                return _SmallCirclePeriod;
             };
             // Integer division truncates. For example, Period 1000, pre 150 and body 300 give 2
             // loops. A body summing to 0 throws DivideByZeroException.
@@ -152,24 +152,24 @@ namespace PGDRIVER2DLL
             };
 
             PreTime = f_GetPreTime(SmallRoundStart);
-            SmallCirclePeriode = f_GetSmallCirclePeriodTime(SmallRoundStart, SmallRoundEnd);
+            SmallCirclePeriod = f_GetSmallCirclePeriodTime(SmallRoundStart, SmallRoundEnd);
             PostTime = f_GetPostTime(SmallRoundEnd);
             int ListWaveCnt = listWave.Count();
             // A single zero-length step is stretched to the whole period and played once.
             if (ListWaveCnt == 1 && listWave[0].RunTime == 0f)
             {
                 RoundCount = 1;
-                listWave[0].RunTime = DefPriod;
+                listWave[0].RunTime = DefPeriod;
             }
             else if (RoundCount == 0)
             {
                 // RoundCount 0 means as many whole loops as fit in the period beside the steps
                 // before and after the loop.
-                RoundCount = f_GetRoundCount(Period, PreTime + PostTime, SmallCirclePeriode);
+                RoundCount = f_GetRoundCount(Period, PreTime + PostTime, SmallCirclePeriod);
                 if (SmallRoundEnd >= ListWaveCnt) throw (new Exception("SmallRoundEnd>WaveListCnt"));
                 // With the numbers above and no post-loop steps, 1000 - 150 - 600 leaves 250
                 // hundredths.
-                int remain = Period - PreTime - PostTime - SmallCirclePeriode * RoundCount;
+                int remain = Period - PreTime - PostTime - SmallCirclePeriod * RoundCount;
                 // Walks the body once more and appends copies to the list end, after any post-loop
                 // steps. Steps that fit go in whole; the first step that does not fit goes in cut
                 // to the leftover, and then the walk stops. Example: body steps of 100 and 200
@@ -207,7 +207,7 @@ namespace PGDRIVER2DLL
                 // The given count is kept. Any time left after the loops and the post-loop steps
                 // is added as one step at the loop-end voltage. Example: 1000 - 100 - 300*2 = 300,
                 // so a 3.00 step is appended. Nothing is added when the leftover is zero or negative.
-                int remain = Period - PreTime - PostTime - SmallCirclePeriode * RoundCount;
+                int remain = Period - PreTime - PostTime - SmallCirclePeriod * RoundCount;
                 if (remain > 0)
                 {
                     float tmpTime = remain;
@@ -242,21 +242,21 @@ namespace PGDRIVER2DLL
         /// Compression must come first, because the adjustment indexes the list through the shifted
         /// loop bounds.
         /// </summary>
-        private static void CompressWaveList(ref int LoopStart, ref int LoopEnd, ref int LoopCount, ref List<WaveScript> listWave, float DefPriod)
+        private static void CompressWaveList(ref int LoopStart, ref int LoopEnd, ref int LoopCount, ref List<WaveScript> listWave, float DefPeriod)
         {
             CompressWaveList(ref LoopStart, ref LoopEnd, ref listWave);
-            AdjLoopCntAndListWave(LoopStart, LoopEnd, ref LoopCount, ref listWave, DefPriod);
+            AdjLoopCntAndListWave(LoopStart, LoopEnd, ref LoopCount, ref listWave, DefPeriod);
         }
         /// <summary>
         /// Normalises fields in place: "cycle" in any case becomes the period text, while an empty
         /// field or the letter "O" becomes "0".
         /// </summary>
-        private static void ReplaceStringSymbol(ref string[] strWave, float DefPriod)
+        private static void ReplaceStringSymbol(ref string[] strWave, float DefPeriod)
         {
             for (int i = 0; i < strWave.Count(); i++)
             {
                 if (strWave[i].ToLower() == "cycle")
-                    strWave[i] = DefPriod.ToString();
+                    strWave[i] = DefPeriod.ToString();
                 if (strWave[i] == "")
                     strWave[i] = "0";
                 if (strWave[i] == "O")
@@ -293,7 +293,7 @@ namespace PGDRIVER2DLL
         /// New format: fields 2–17 hold eight voltage/time pairs, and fields 18–20 hold the 1-based
         /// loop start, loop end and loop count. All 21 fields must be present.
         /// </summary>
-        private static List<WaveScript> GetNewWaveScriptList(out int StepCnt, out int roundStep, out int LoopCount, string pattern_Pin_param, float DefPriod)
+        private static List<WaveScript> GetNewWaveScriptList(out int StepCnt, out int roundStep, out int LoopCount, string pattern_Pin_param, float DefPeriod)
         {
             int StartCol, RoundStart, RoundEnd, RoundCount;
             StartCol = 2;
@@ -308,7 +308,7 @@ namespace PGDRIVER2DLL
             retWaveList = new List<WaveScript>(StepCnt);
             try
             {
-                ReplaceStringSymbol(ref strWave, DefPriod);
+                ReplaceStringSymbol(ref strWave, DefPeriod);
                 retWaveList = DecodeStrWave2ScriptList(StepCnt, StartCol, strWave);
                 int LoopStart = 0, LoopEnd = 0;
                 LoopCount = 0;
@@ -318,7 +318,7 @@ namespace PGDRIVER2DLL
                     LoopEnd = Convert.ToInt32(strWave[RoundEnd]) - 1;
                     LoopCount = Convert.ToInt32(strWave[RoundCount]);
                 }
-                CompressWaveList(ref LoopStart, ref LoopEnd, ref LoopCount, ref retWaveList, DefPriod);
+                CompressWaveList(ref LoopStart, ref LoopEnd, ref LoopCount, ref retWaveList, DefPeriod);
                 // Puts the end in bits 8 and up and the start in the low byte; start 2 and end 5
                 // give 0x0502. GetPointFromWaveList reads this 8-bit layout.
                 roundStep = (LoopEnd << 8) + LoopStart;
