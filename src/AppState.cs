@@ -1,7 +1,3 @@
-using System.Net.Sockets;
-using System.Windows;
-using HPSocketCS;
-
 namespace PGDRIVER2DLL
 {
     /// <summary>

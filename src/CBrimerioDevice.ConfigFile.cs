@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Net.Sockets;
-using System.Windows;
 
 using System.IO;
 using System.Diagnostics;

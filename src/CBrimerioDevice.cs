@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Windows;
 
 using System.IO;
 using System.Diagnostics;

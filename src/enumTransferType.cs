@@ -1,7 +1,3 @@
-using HPSocketCS;
-using System.Windows;
-using System.Net.Sockets;
-
 namespace PGDRIVER2DLL
 {
     /// <summary>
