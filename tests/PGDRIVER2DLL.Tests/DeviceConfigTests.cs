@@ -10,7 +10,8 @@ using Xunit;
 namespace PGDRIVER2DLL.Tests
 {
     /// <summary>
-    /// The configuration jobs against the stand-in boards, inside the private network.
+    /// Picking cards, scanning, saving, editing and rebooting the stand-in boards, inside the
+    /// private network.
     /// </summary>
     public class DeviceConfigTests
     {
