@@ -42,14 +42,14 @@ namespace PGDRIVER2DLL
             var dgv = sender as DataGridView;
             var dt = dgv.DataSource as DataTable;
 
-            var CheckSelect = new Action<bool>((bChckAll) =>
+            var CheckSelect = new Action<bool>((bCheckAll) =>
             {
                 // A header click gives a row index of -1 and must not touch any row.
                 if (e.RowIndex < 0) return;
                 // The current state is read before clearing, so clicking an already ticked row in
                 // single mode unticks it.
                 var bSelect = Convert.ToBoolean(dt.Rows[e.RowIndex]["使能选择"]);
-                if (!bChckAll)
+                if (!bCheckAll)
                 {
                     foreach (DataRow dr in dt.Rows)
                     {
